@@ -34,8 +34,8 @@ namespace iConnect
         async void webviewNavigating(object sender, WebNavigatingEventArgs e)
         {
             if (e.Url.Contains(OriginalURL) ||
-                e.Url.Contains("tel") ||
-                e.Url.Contains("sms"))
+                e.Url.StartsWith("tel:") ||
+                e.Url.StartsWith("sms:"))
             {
                 backButton.IsVisible = false;
                 NavigationPage.SetHasNavigationBar(this, false);
@@ -48,13 +48,15 @@ namespace iConnect
 
 
             /* PhoneDialer check */
-            if (e.Url.Contains("tel"))
+            if (e.Url.StartsWith("tel:"))
             {
+                // The dialer takes the link, so the web view does not load it.
+                e.Cancel = true;
                 // Decode first so escaped characters such as %20 become spaces, which the next
                 // line strips.
                 var decodedURL = System.Web.HttpUtility.UrlDecode(e.Url);
                 decodedURL = decodedURL.Replace("(", "").Replace(")", "").Replace(" ", "");
-                int index = decodedURL.LastIndexOf("tel");
+                int index = decodedURL.IndexOf("tel");
                 // Skips "tel" plus one separator character. Example: "tel:5551234567" gives index
                 // 0 and "5551234567" (10 characters). Hyphens are kept, so "555-123-4567" is 12
                 // characters and still passes the range check.
@@ -89,19 +91,23 @@ namespace iConnect
                     await DisplayAlert("Alert", "Not valid phone number", "OK");
                 }
             }
-            else if (e.Url.Contains("sms"))
+            else if (e.Url.StartsWith("sms:"))
             {
                 // handle SMS Message
+                e.Cancel = true;
 
                 var decodedURL = System.Web.HttpUtility.UrlDecode(e.Url);
-                int phoneIndex = decodedURL.LastIndexOf("sms");
-                // The message body is taken from after "msg" plus one separator character.
-                int messageIndex = decodedURL.LastIndexOf("msg");
+                int phoneIndex = decodedURL.IndexOf("sms");
+                // The message body is taken from after "msg" plus one separator character. Without
+                // "msg" the number runs to the end and the message is empty.
+                int messageIndex = decodedURL.IndexOf("msg");
 
-                string phoneNumber = decodedURL.Substring(phoneIndex + 4, messageIndex - 5);
+                string phoneNumber = messageIndex < 0
+                    ? decodedURL.Substring(phoneIndex + 4)
+                    : decodedURL.Substring(phoneIndex + 4, messageIndex - phoneIndex - 5);
                 phoneNumber = phoneNumber.Replace("(", "").Replace(")", "").Replace(" ", "");
 
-                string message = decodedURL.Substring(messageIndex + 4);
+                string message = messageIndex < 0 ? "" : decodedURL.Substring(messageIndex + 4);
 
                 // SMS accepts exactly 10 characters after stripping, which is narrower than the
                 // dialer's range.

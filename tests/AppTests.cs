@@ -76,6 +76,7 @@ namespace iConnect.Tests
         {
             var phone = new StandInPhone(offline: false);
             Assert.Contains("bar: Back Forward\n", phone.Do("open " + Server));
+            Assert.Contains("bar: Back Forward\n", phone.Do("open " + Server + "hotel"));
             Assert.Contains("bar: hidden\n", phone.Do("open https://portal.example/news"));
         }
 
@@ -88,6 +89,7 @@ namespace iConnect.Tests
             Assert.Equal("Phone dialer: 555123-4567\n", Printed());
             phone.Do("open tel:555123");
             Assert.Equal("Alert: Alert: Not valid phone number [OK]\n", Printed());
+            Assert.True(Navigate(phone, "tel:5551234567").Cancel);
         }
 
         [Fact]
@@ -99,6 +101,11 @@ namespace iConnect.Tests
             Assert.Equal("SMS to 5551234567: Hello there\n", Printed());
             phone.Do("open sms:555123?msg=Hi");
             Assert.Equal("Alert: Alert: Not valid phone number [OK]\n", Printed());
+            phone.Do("open sms:5551234567?msg=Your%20sms%20msg");
+            Assert.Equal("SMS to 5551234567: Your sms msg\n", Printed());
+            phone.Do("open sms:5551234567");
+            Assert.Equal("SMS to 5551234567: \n", Printed());
+            Assert.True(Navigate(phone, "sms:5551234567").Cancel);
         }
 
         [Fact]
@@ -139,6 +146,15 @@ namespace iConnect.Tests
             phone.Do("pull");
             Assert.Equal("loading " + Server + ": ok\n", Printed());
             Assert.False(phone.CurrentPage.FindByName<RefreshView>("refreshView").IsRefreshing);
+        }
+
+        // Sends Navigating for a link as the web view's renderer does: it loads the link unless
+        // the app cancels it.
+        static WebNavigatingEventArgs Navigate(StandInPhone phone, string url)
+        {
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, url);
+            ((IWebViewController)phone.CurrentPage.FindByName<WebView>("webView")).SendNavigating(navigating);
+            return navigating;
         }
 
         static string Serve()
